@@ -1,0 +1,12 @@
+namespace Infrastructure.Core.Database
+{
+    /// <summary>
+    /// Ok on success, HandledError for expected failures, Exception otherwise.
+    /// </summary>
+    public enum eDatabaseResultType
+    {
+        Ok,
+        HandledError,
+        Exception
+    }
+}
