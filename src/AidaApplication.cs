@@ -1,4 +1,3 @@
-using VALVONIA.Core.Core;
 using System.Resources;
 using Infrastructure.Core.Helpers;
 

@@ -1,4 +1,3 @@
-using VALVONIA.Core.Database.Model;
 
 namespace Infrastructure.Core
 {

@@ -1,3 +1,4 @@
+using Dapper;
 using Infrastructure.Core.Database;
 
 namespace Infrastructure.Core

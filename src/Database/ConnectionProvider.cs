@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Threading.Tasks;
+using Dapper;
 using Infrastructure.Core.Logging.Insights;
 
 namespace Infrastructure.Core.Database
@@ -256,7 +257,10 @@ namespace Infrastructure.Core.Database
                 if (IsOpen())
                     return CurrentConnection.QueryMultiple(sql, param, GetTransaction());
 
-                return CurrentConnection.QueryMultiple(sql, param);
+                // Handed to Dapper closed, so it opens it and closes it when the reader is disposed.
+                var conn = connector.EstablishConnection();
+                conn.Close();
+                return conn.QueryMultiple(sql, param);
             }
             catch (Exception ex)
             {

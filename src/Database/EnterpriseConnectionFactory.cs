@@ -95,9 +95,9 @@ namespace Infrastructure.Core.Database
                 // The procedure receives a null @LicenseId, so the result is expected to hold
                 // every licence row.
                 cmd.Add(new IntParameter("@LicenseId", null, true));
-                using (var dbResult = cmd.Execute(connection))
+                using (var dbResult = cmd.Execute(connection, 0))
                 {
-                    if (dbResult.DatabaseResultType == DatabaseResultType.ResultSet && dbResult.HasRows())
+                    if (dbResult.DatabaseResultType == eDatabaseResultType.Ok && dbResult.HasRows(0))
                     {
                         FillCache(result, dbResult.ResultSet);
                     }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Infrastructure.Core.Logging;
+using Insights = Infrastructure.Core.Logging.Insights;
 
 namespace Infrastructure.Core.Monitoring
 {

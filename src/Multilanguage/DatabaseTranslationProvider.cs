@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Infrastructure.Core.Database;
 using Infrastructure.Core.Logging;
+using Insights = Infrastructure.Core.Logging.Insights;
 
 namespace Infrastructure.Core.Multilanguage
 {

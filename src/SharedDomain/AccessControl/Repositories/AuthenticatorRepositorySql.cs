@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Dapper;
 using Infrastructure.Core.Database;
 
 namespace Infrastructure.Core.SharedDomain.AccessControl.Repositories

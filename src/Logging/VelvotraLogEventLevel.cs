@@ -1,0 +1,8 @@
+namespace Infrastructure.Core.Logging
+{
+    public enum VelvotraLogEventLevel
+    {
+        Info,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace Infrastructure.Core.SharedDomain.Localization
+{
+    /// <summary>
+    /// A language that LanguageRepository lists.
+    /// </summary>
+    public class Language
+    {
+    }
+}
