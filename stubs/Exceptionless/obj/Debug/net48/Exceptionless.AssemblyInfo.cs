@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Exceptionless")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+c587adbdb12275aca93bda7abeae882a601b6a58")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+293a22f7b299a3cdd86a8ca09db7cbb1ddea3fbe")]
 [assembly: System.Reflection.AssemblyProductAttribute("Exceptionless")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Exceptionless")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
