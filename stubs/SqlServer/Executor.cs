@@ -140,7 +140,7 @@ namespace SqlServerStandIn
 
             var tokens = Token.Tokenize(definition);
             var i = 2;
-            while (i < tokens.Count && (tokens[i].Name != null || tokens[i].Is("."))) i++;
+            while (i < tokens.Count && !tokens[i].Is("AS") && (tokens[i].Name != null || tokens[i].Is("."))) i++;
             var scope = new Scope();
             var declared = new List<string>();
             var positional = 0;

@@ -182,7 +182,7 @@ namespace SqlServerStandIn
             {
                 var nameParts = new List<string>();
                 var i = position + 2;
-                while (i < tokens.Count && (tokens[i].Name != null || tokens[i].Is(".")))
+                while (i < tokens.Count && !tokens[i].Is("AS") && (tokens[i].Name != null || tokens[i].Is(".")))
                 {
                     if (tokens[i].Name != null) nameParts.Add(tokens[i].Name);
                     i++;
