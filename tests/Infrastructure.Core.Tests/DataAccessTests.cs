@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Threading.Tasks;
 using Infrastructure.Core.Database;
 using Xunit;
 
@@ -24,7 +25,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J1_QueriesReadWhatExecuteWrote_WithAndWithoutAmbientConnection()
+        public async Task J1_QueriesReadWhatExecuteWrote_WithAndWithoutAmbientConnection()
         {
             var provider = ProviderWithRows();
             foreach (var ambient in new[] { false, true })
@@ -34,7 +35,7 @@ namespace Infrastructure.Core.Tests
                 Assert.Equal(new[] { "one", "two" }, provider.Query<Row>("select Id, Name from dbo.Items order by Id").Select(r => r.Name));
                 Assert.Equal("two", provider.Query("select Name from dbo.Items where Id = @Id", new { Id = 2 }).Single().Name);
                 Assert.Equal(2, provider.QueryScalar<int>("select count(*) from dbo.Items"));
-                Assert.Equal(1, provider.QueryAsync<Row>("select top 1 Id, Name from dbo.Items order by Id").Result.Single().Id);
+                Assert.Equal(1, (await provider.QueryAsync<Row>("select top 1 Id, Name from dbo.Items order by Id")).Single().Id);
                 using (var grid = provider.QueryMultiple("select Name from Items where Id = 1; select Name from Items where Id = 2"))
                 {
                     Assert.Equal("one", grid.Read<string>().Single());
