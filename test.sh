@@ -3,7 +3,6 @@
 # redis-server, rabbitmq-server), runs every test under Mono, and stops what it started.
 set -u
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
 data=$(mktemp -d)
 started=()
 
@@ -15,13 +14,12 @@ sql_pid=$!
 redis-server --port 16379 --save "" --appendonly no --daemonize no > "$data/redis.log" 2>&1 &
 redis_pid=$!
 
-if ! rabbitmqctl status > /dev/null 2>&1; then
+if ! (echo > /dev/tcp/127.0.0.1/5672) 2> /dev/null; then
     rabbitmq-server > "$data/rabbit.log" 2>&1 &
     started+=(rabbit)
-    rabbitmqctl wait --timeout 120 "${RABBITMQ_PID_FILE:-/var/lib/rabbitmq/mnesia/rabbit@$(hostname -s).pid}" > /dev/null 2>&1 \
-        || timeout 120 bash -c 'until rabbitmqctl status > /dev/null 2>&1; do sleep 1; done'
 fi
-timeout 30 bash -c 'until (echo > /dev/tcp/127.0.0.1/14330) 2> /dev/null; do sleep 0.2; done'
+wait_for() { timeout "$2" bash -c "until (echo > /dev/tcp/127.0.0.1/$1) 2> /dev/null; do sleep 0.5; done"; }
+wait_for 14330 30 && wait_for 16379 30 && wait_for 5672 180 || { echo "a test host did not start"; cat "$data"/*.log; }
 
 dotnet test --no-build -nologo
 status=$?
