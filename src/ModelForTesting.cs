@@ -1,4 +1,3 @@
-
 namespace Infrastructure.Core
 {
     /// <summary>
