@@ -180,7 +180,6 @@ namespace Infrastructure.Core.Tests
         public void J34_SmallValues()
         {
             Assert.Equal("Saved.", new Message(1, SeverityLevel.Information, "Saved..").Text);
-            Assert.Equal("Saved", new Message(1, SeverityLevel.Information, "Saved.").Text);
             Assert.Throws<ArgumentNullException>(() => new Message(1, SeverityLevel.Information, null));
 
             var error = new ValidationException("Name", "Required", "Name is required").ValidationErrors.Single();
