@@ -1,17 +1,15 @@
-using System;
 using System.Collections.Generic;
 
 namespace Infrastructure.Core.Logging
 {
     /// <summary>
-    /// One event for the submitters; Exception is null unless the event comes from one.
+    /// One event for the submitters.
     /// </summary>
     public class VelvotraLogEvent
     {
         public VelvotraLogEventLevel Level { get; set; }
         public string ScopeName { get; set; }
         public string Message { get; set; }
-        public Exception Exception { get; set; }
         public IDictionary<string, object> Objects { get; private set; }
 
         public VelvotraLogEvent()

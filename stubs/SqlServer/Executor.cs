@@ -236,6 +236,8 @@ namespace SqlServerStandIn
                     break;
                 case "CREATE": case "DROP": case "ALTER":
                     if (tokens.Count > 1 && tokens[1].Is("SCHEMA")) break;
+                    // A sql_variant column takes SQLite's BLOB affinity, so each value keeps its own type.
+                    tokens = tokens.Select(t => t.Is("SQL_VARIANT") ? new Token(TokenKind.Word, "sql_variant_blob") : t).ToList();
                     NonQuery(Translate(tokens, scope, out var values), values);
                     break;
                 default: throw new NotSupportedException("Statement not supported by the stand-in: " + string.Join(" ", tokens.Take(6).Select(t => t.Render())));

@@ -27,6 +27,7 @@ namespace SqlServerStandIn
         public static TypeInfo DateTime() { return new TypeInfo { Type = 0x6F, MaxLength = 8 }; }
         public static TypeInfo NVarChar(bool max) { return new TypeInfo { Type = 0xE7, MaxLength = max ? 0xFFFF : 8000, Collation = DefaultCollation }; }
         public static TypeInfo Binary() { return new TypeInfo { Type = 0xA5, MaxLength = 8000 }; }
+        public static TypeInfo Variant() { return new TypeInfo { Type = 0x62, MaxLength = 8016 }; }
 
         /// <summary>
         /// The T-SQL type name, as the interpreter keeps it for variables.
@@ -57,6 +58,7 @@ namespace SqlServerStandIn
         public static TypeInfo FromSqlName(string name)
         {
             var n = (name ?? string.Empty).ToLowerInvariant();
+            if (n.StartsWith("sql_variant")) return Variant();
             if (n.StartsWith("bigint")) return Int(8);
             if (n.StartsWith("smallint")) return Int(2);
             if (n.StartsWith("tinyint")) return Int(1);
@@ -336,6 +338,7 @@ namespace SqlServerStandIn
                 case 0xE7: case 0xEF: case 0xA7: case 0xAF: UShort(t.MaxLength); Bytes(t.Collation ?? SqlServerStandIn.TypeInfo.DefaultCollation); break;
                 case 0xA5: case 0xAD: UShort(t.MaxLength); break;
                 case 0x28: break;
+                case 0x62: Int(t.MaxLength); break;
                 default: throw new NotSupportedException("TDS type 0x" + t.Type.ToString("X2"));
             }
         }
@@ -420,9 +423,67 @@ namespace SqlServerStandIn
                     UShort(bytes.Length);
                     Bytes(bytes);
                     return;
+                case 0x62:
+                    Variant(value);
+                    return;
                 default:
                     throw new NotSupportedException("Writing TDS type 0x" + t.Type.ToString("X2"));
             }
+        }
+
+        /// <summary>
+        /// A sql_variant value in its own base type: int, or bigint past int's range; numeric with
+        /// the precision and scale of the value; varbinary; any other value as nvarchar.
+        /// </summary>
+        private void Variant(object value)
+        {
+            if (value == null) { Int(0); return; }
+            if (value is long)
+            {
+                var l = (long)value;
+                var fitsInt = l >= int.MinValue && l <= int.MaxValue;
+                Int(fitsInt ? 6 : 10);
+                Byte(fitsInt ? 0x38 : 0x7F);
+                Byte(0);
+                if (fitsInt) Int((int)l);
+                else Long(l);
+                return;
+            }
+            if (value is double)
+            {
+                var m = (decimal)(double)value;
+                var bits = decimal.GetBits(m);
+                var scale = (bits[3] >> 16) & 0xFF;
+                var digits = Math.Abs(m).ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty).TrimStart('0').Length;
+                Int(21);
+                Byte(0x6C);
+                Byte(2);
+                Byte(Math.Max(Math.Max(digits, scale), 1));
+                Byte(scale);
+                Byte(m < 0 ? 0 : 1);
+                Int(bits[0]);
+                Int(bits[1]);
+                Int(bits[2]);
+                Int(0);
+                return;
+            }
+            var binary = value as byte[];
+            if (binary != null)
+            {
+                Int(4 + binary.Length);
+                Byte(0xA5);
+                Byte(2);
+                UShort(8000);
+                Bytes(binary);
+                return;
+            }
+            var text = Encoding.Unicode.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
+            Int(9 + text.Length);
+            Byte(0xE7);
+            Byte(7);
+            Bytes(SqlServerStandIn.TypeInfo.DefaultCollation);
+            UShort(8000);
+            Bytes(text);
         }
     }
 }

@@ -14,13 +14,14 @@ namespace Infrastructure.Core.Tests
         public void J14_ParametersAreReadInTheirOwnTypeOrRefused()
         {
             var company = StandIn.NewCompany(1401);
-            StandIn.Run(company, "insert into dbo.Gen_Parameter_Value (ParamId, Value) values (248, '/docs'), (82, 1), (260, 'yes')");
+            StandIn.Run(company, "insert into dbo.Gen_Parameter_Value (ParamId, Value) values (248, '/docs'), (82, 1), (260, 'yes'), (500, 42)");
 
             var byLicence = new ConfigurationParametersFactory().GetParameter(1401);
             var byProvider = new ConfigurationParametersFactory().GetParameter(new ConnectionProvider(new DatabaseConnectorFromConnectionString(company)));
 
             Assert.Equal("/docs", byLicence.Execute<string>(GenParameterId.StorageDocumentPath));
             Assert.True(byProvider.Execute<bool>(GenParameterId.ActivSendSMSWorkshop));
+            Assert.Equal(42, byProvider.Execute<int>((GenParameterId)500));
             Assert.Equal(GenParameterId.SignatureRegistrationParameter,
                 Assert.Throws<ParameterNotFoundException>(() => byProvider.Execute<string>(GenParameterId.SignatureRegistrationParameter)).ParameterId);
             var wrongType = Assert.Throws<ValueIncorrectTypeException>(() => byProvider.Execute<int>(GenParameterId.KitsWithTaxes));

@@ -21,8 +21,7 @@ namespace Infrastructure.Core.Logging.Insights
             {
                 Level = VelvotraLogEventLevel.Error,
                 ScopeName = exception.GetType().Name,
-                Message = exception.Message,
-                Exception = exception
+                Message = exception.Message
             });
         }
 
