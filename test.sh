@@ -21,7 +21,8 @@ fi
 wait_for() { timeout "$2" bash -c "until (echo > /dev/tcp/127.0.0.1/$1) 2> /dev/null; do sleep 0.5; done"; }
 wait_for 14330 30 && wait_for 16379 30 && wait_for 5672 180 || { echo "a test host did not start"; cat "$data"/*.log; }
 
-dotnet test --no-build -nologo | tee "$data/test.log"
+# A zone ahead of UTC, so that a date that slips to the previous day in UTC shows.
+TZ=Asia/Tokyo dotnet test --no-build -nologo | tee "$data/test.log"
 status=${PIPESTATUS[0]}
 sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' "$data/test.log"
 

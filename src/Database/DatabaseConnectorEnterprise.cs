@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
@@ -13,9 +14,10 @@ namespace Infrastructure.Core.Database
 	{
 		/// <summary>
 		/// Static, so lookups are shared by every instance and kept for the process lifetime; a
-		/// changed registry row is not seen until restart. The plain dictionary has no locking.
+		/// changed registry row is not seen until restart. Keyed by connector kind and license id,
+		/// and locked while read or filled.
 		/// </summary>
-		private static readonly IDictionary<short, EnterpriseConnectionData> CacheConnectionData = new Dictionary<short, EnterpriseConnectionData>();
+		private static readonly IDictionary<Tuple<Type, short>, EnterpriseConnectionData> CacheConnectionData = new Dictionary<Tuple<Type, short>, EnterpriseConnectionData>();
 		private readonly DatabaseConnectorCentral centralConnector;
 		private readonly short licenseId;
 
@@ -43,12 +45,16 @@ namespace Infrastructure.Core.Database
 
 		private EnterpriseConnectionData WithConnectionDataFor()
 		{
-			// Only the first call per license id queries the central registry; later calls reuse
-			// the cached entry.
-			if (!CacheConnectionData.ContainsKey(this.licenseId)) 
-				CacheConnectionData[this.licenseId] = GetConnectionDataFromDatabase();
+			// Only the first call per connector kind and license id queries the central registry;
+			// later calls reuse the cached entry.
+			var key = Tuple.Create(GetType(), this.licenseId);
+			lock (CacheConnectionData)
+			{
+				if (!CacheConnectionData.ContainsKey(key)) 
+					CacheConnectionData[key] = GetConnectionDataFromDatabase();
 
-			return CacheConnectionData[this.licenseId];
+				return CacheConnectionData[key];
+			}
 		}
 
 		private EnterpriseConnectionData GetConnectionDataFromDatabase()

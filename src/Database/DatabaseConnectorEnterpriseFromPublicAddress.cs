@@ -13,8 +13,8 @@ namespace Infrastructure.Core.Database
 		public DatabaseConnectorEnterpriseFromPublicAddress(short licenseId) : base(licenseId) {}
 
 		/// <summary>
-		/// Result is cached by license id in the base class's shared dictionary, so both connector
-		/// kinds share entries for the same id.
+		/// Result is cached in the base class's shared dictionary apart from the base class's own
+		/// entry for the same id.
 		/// </summary>
 		protected override EnterpriseConnectionData GetEnterpriseConnectionData(SqlConnection connectionToCentral, short licenseId)
 		{

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using EasyNetQ;
 using Infrastructure.Core.Logging.Insights;
 
@@ -41,9 +42,11 @@ namespace Infrastructure.Core.DistributedDomainEvents
             try
             {
                 
-                // Not awaited: only exceptions thrown synchronously reach this catch, and later
-                // publish failures go unobserved.
-                this.bus.PublishAsync(message);
+                // Not awaited: exceptions thrown synchronously reach this catch, and later publish
+                // failures are logged when the task faults.
+                this.bus.PublishAsync(message).ContinueWith(
+                    task => Tracker.Exception(task.Exception.GetBaseException()),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {

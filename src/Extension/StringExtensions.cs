@@ -86,13 +86,12 @@ namespace Infrastructure.Core.Extension
         }
 
         /// <summary>
-        /// The parsed date is taken as local time and converted to UTC, so midnight may move to the
-        /// previous day.
+        /// The parsed date is taken as UTC, so it stays on the same calendar day.
         /// </summary>
         private static DateTime? ParseToDate(this string dateToParse, string format)
         {
             DateTime dateTime;
-            if (!DateTime.TryParseExact(dateToParse, format, null, DateTimeStyles.AssumeLocal, out dateTime))
+            if (!DateTime.TryParseExact(dateToParse, format, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dateTime))
             {
                 return UtcDateTime.Null;
             }

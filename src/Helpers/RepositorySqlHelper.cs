@@ -26,12 +26,13 @@ namespace Infrastructure.Core.Helpers
         private static string RemoveAccentsWithRegEx(string inputString)
         {
             // The | inside each class is a literal character, so pipes in the input also turn into
-            // vowels. The regexes are rebuilt on every call.
-            var regexLowerA = new Regex("[á|à|ä|â|Á|À|Ä|Â]", RegexOptions.Compiled);
-            var regexLowerE = new Regex("[é|è|ë|ê|É|È|Ë|Ê]", RegexOptions.Compiled);
-            var regexLowerI = new Regex("[í|ì|ï|î|Í|Ì|Ï|Î]", RegexOptions.Compiled);
-            var regexLowerO = new Regex("[ó|ò|ö|ô|Ó|Ò|Ö|Ô]", RegexOptions.Compiled);
-            var regexLowerU = new Regex("[ú|ù|ü|û|Ú|Ù|Ü|Û]", RegexOptions.Compiled);
+            // vowels. Plain capital vowels turn lowercase too, so the next step covers them. The
+            // regexes are rebuilt on every call.
+            var regexLowerA = new Regex("[á|à|ä|â|A|Á|À|Ä|Â]", RegexOptions.Compiled);
+            var regexLowerE = new Regex("[é|è|ë|ê|E|É|È|Ë|Ê]", RegexOptions.Compiled);
+            var regexLowerI = new Regex("[í|ì|ï|î|I|Í|Ì|Ï|Î]", RegexOptions.Compiled);
+            var regexLowerO = new Regex("[ó|ò|ö|ô|O|Ó|Ò|Ö|Ô]", RegexOptions.Compiled);
+            var regexLowerU = new Regex("[ú|ù|ü|û|U|Ú|Ù|Ü|Û]", RegexOptions.Compiled);
 
             inputString = regexLowerA.Replace(inputString, "a");
             inputString = regexLowerE.Replace(inputString, "e");

@@ -37,10 +37,11 @@ namespace Infrastructure.Core.Logging
                   InfoToLog(methodCall, method),
                   () =>
                   {
-                      // Only input arguments are passed, so out and ref parameters are not written
-                      // back to the caller.
-                      var result = method.Invoke(decoratedInstance, methodCall.InArgs);
-                      return new ReturnMessage(result, null, 0, methodCall.LogicalCallContext, methodCall);
+                      // All arguments are passed, so out and ref parameters are written back to the
+                      // caller.
+                      var args = methodCall.Args;
+                      var result = method.Invoke(decoratedInstance, args);
+                      return new ReturnMessage(result, args, args.Length, methodCall.LogicalCallContext, methodCall);
                   });
                   
             }

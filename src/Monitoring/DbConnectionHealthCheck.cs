@@ -34,9 +34,9 @@ namespace Infrastructure.Core.Monitoring
             }
             catch (Exception e)
             {
-                // The outer exception is dropped and only its inner exception is kept as the
-                // cause.
-                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException);
+                // The inner exception is kept as the cause, or the exception itself when it has
+                // none.
+                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException ?? e);
 
                 exception.AddData("Db connector", databaseConnector.GetType().Name);
                 throw exception;

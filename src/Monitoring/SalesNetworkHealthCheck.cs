@@ -52,8 +52,9 @@ namespace Infrastructure.Core.Monitoring
             }
             catch (Exception e)
             {
-                // Only the inner exception is kept, so a failure without one loses its cause.
-                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException);
+                // The inner exception is kept as the cause, or the exception itself when it has
+                // none.
+                var exception = new HealthStatusException(HealthStatus.DbConnectionFailed, e.InnerException ?? e);
 
                 exception.AddData("File", salesNetworkFile);
                 throw exception;
@@ -70,7 +71,7 @@ namespace Infrastructure.Core.Monitoring
             }
             catch (Exception e)
             {
-                var exception = new HealthStatusException(HealthStatus.CompanyDatabaseFromSalesNetworkUnreachable, e.InnerException);
+                var exception = new HealthStatusException(HealthStatus.CompanyDatabaseFromSalesNetworkUnreachable, e.InnerException ?? e);
 
                 // The company code tells which database failed; the first failure ends the whole
                 // check.

@@ -51,8 +51,9 @@ namespace Infrastructure.Core.Multilanguage
                 return Translate(key, language);
             }
 
-            // A missing key gives null here, and string.Format then throws.
-            return string.Format(Translate(key, language), args);
+            // A missing key gives null here too, left for the caller's fallback.
+            var translation = Translate(key, language);
+            return translation == null ? null : string.Format(translation, args);
         }
 
         public IDictionary<string, string> DictionaryForCulture(CultureInfo language)
@@ -121,7 +122,8 @@ namespace Infrastructure.Core.Multilanguage
                 return Translate(key, language);
             }
 
-            return string.Format(Translate(key, language), args);
+            var translation = Translate(key, language);
+            return translation == null ? null : string.Format(translation, args);
         }
 
         public IDictionary<string, string> DictionaryForCulture(CultureInfo language)

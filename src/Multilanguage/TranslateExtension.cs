@@ -38,7 +38,7 @@ namespace Infrastructure.Core.Multilanguage
             set { key = value; }
         }
 
-        [ConstructorArgument("DesignValue")]
+        [ConstructorArgument("designValue")]
         public string DesignValue
         {
             get { return designValue; }

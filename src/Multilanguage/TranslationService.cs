@@ -53,11 +53,18 @@ namespace Infrastructure.Core.Multilanguage
 
         /// <summary>
         /// The key is wrapped first and then used as a format string, so "Hello {0}" with "Ann"
-        /// yields "!Hello Ann!"; braces in a key that do not match args make string.Format throw.
+        /// yields "!Hello Ann!"; braces in a key that do not match args leave it unformatted.
         /// </summary>
         private static string DefaultValueWhenHasNotBeenSent(string key, params object[] args)
         {
-            return string.Format(DefaultValueWhenHasNotBeenSent(key), args);
+            try
+            {
+                return string.Format(DefaultValueWhenHasNotBeenSent(key), args);
+            }
+            catch (System.FormatException)
+            {
+                return DefaultValueWhenHasNotBeenSent(key);
+            }
         }
 
         public Dictionary<string, string> GetTranslationsDictionary(params string[] filterPatterns)
@@ -65,19 +72,18 @@ namespace Infrastructure.Core.Multilanguage
             var translationsForCurrentCultureName = translationProvider.DictionaryForCulture(CurrentLanguage);
             var selectedTranslations = new Dictionary<string, string>();
             
-            // Each pass rebuilds the dictionary; a key matched by two patterns is added twice and
-            // ToDictionary throws on the duplicate.
+            // Each pass rebuilds the dictionary; Union keeps a key matched by two patterns once.
             foreach (var filterPattern in filterPatterns)
             {
                 selectedTranslations = selectedTranslations
-                    .Concat(translationsForCurrentCultureName.Where(x => x.Key.StartsWith(filterPattern)))
+                    .Union(translationsForCurrentCultureName.Where(x => x.Key.StartsWith(filterPattern)))
                     .ToDictionary(x => x.Key, x => x.Value);
             }
 
-            // SharedDomain entries are always appended, so a filter pattern that already matches
-            // them causes a duplicate-key exception.
+            // SharedDomain entries are always appended, once even when a filter pattern matches
+            // them.
             return selectedTranslations
-                .Concat(translationsForCurrentCultureName.Where(x => x.Key.StartsWith(SharedDomainPattern)))
+                .Union(translationsForCurrentCultureName.Where(x => x.Key.StartsWith(SharedDomainPattern)))
                 .ToDictionary(x=> x.Key, x=> x.Value);
         }
     }

@@ -35,9 +35,21 @@ namespace Infrastructure.Core.Tests
                 return id + "#" + ++Calls;
             }
 
+            [Cacheable(60)]
+            public virtual string FindNamed(string name)
+            {
+                return name + "#" + ++Calls;
+            }
+
             [InvalidateCacheEntry(typeof(PartsRepository))]
             public virtual void Save()
             {
+            }
+
+            [InvalidateCacheEntry(typeof(PartsRepository))]
+            public virtual async Task SaveAsync()
+            {
+                await Task.Yield();
             }
         }
 
@@ -52,6 +64,7 @@ namespace Infrastructure.Core.Tests
             Assert.Equal("1#1", repository.Find(1));
             Assert.Equal("2#2", repository.Find(2));
             Assert.Equal("\"1#1\"", DbCache.GetValueFor("PartsRepository", "Find", new object[] { 1 }).ToString());
+            Assert.Null(DbCache.GetValueFor<string>("PartsRepository", "Find", new object[] { 99 }));
 
             Assert.Equal("3#3", await repository.FindAsync(3));
             Thread.Sleep(300);
@@ -62,8 +75,10 @@ namespace Infrastructure.Core.Tests
             Thread.Sleep(1500);
             Assert.Equal("4#5", repository.FindBriefly(4));
 
-            repository.Save();
+            await repository.SaveAsync();
             Assert.Equal("1#6", repository.Find(1));
+            Assert.Equal("#7", repository.FindNamed(null));
+            Assert.Equal("#7", repository.FindNamed(null));
         }
     }
 }

@@ -155,12 +155,13 @@ namespace Infrastructure.Core.Tests
         public void J6_ConnectorsOpenCompanyDatabasesFromTheCentralRegistry()
         {
             StandIn.NewCompany(601);
-            StandIn.Run(StandIn.Central, "update dbo.GEN_Empresas set PublicIPAddress = @Address where VELVOTRAId = 601", new { Address = StandIn.Server });
+            var publicAddress = StandIn.Server.Replace("127.0.0.1", "localhost");
+            StandIn.Run(StandIn.Central, "update dbo.GEN_Empresas set PublicIPAddress = @Address where VELVOTRAId = 601", new { Address = publicAddress });
 
             using (var connection = new DatabaseConnectorEnterprise(601).EstablishConnection())
                 Assert.StartsWith("C", connection.Database);
             using (var connection = new DatabaseConnectorEnterpriseFromPublicAddress(601).EstablishConnection())
-                Assert.Equal(ConnectionState.Open, connection.State);
+                Assert.Equal(publicAddress, connection.DataSource);
             var ex = Assert.Throws<DatabaseException>(() => new DatabaseConnectorEnterprise(32000).EstablishConnection());
             Assert.Contains("32000", ex.Message);
 

@@ -40,11 +40,12 @@ namespace Infrastructure.Core.Tests
         [Fact]
         public void J25_SalesNetworksAreReadFromXml()
         {
-            Assert.Equal(new[] { "NORTH", "SOUTH" }, Repository().FindAll().Select(n => n.Code));
-            Assert.Equal("South", Repository().Find("SOUTH").Name);
-            Assert.Equal("N1", Repository().FindCompany("11", "SEAT").Code);
-            Assert.Null(Repository().FindCompany("12", "VW"));
-            Assert.Throws<InvalidOperationException>(() => Repository().FindCompany("11", "FIAT"));
+            var repository = Repository();
+            Assert.Equal(new[] { "NORTH", "SOUTH" }, repository.FindAll().Select(n => n.Code));
+            Assert.Equal("South", repository.Find("SOUTH").Name);
+            Assert.Equal("N1", repository.FindCompany("11", "SEAT").Code);
+            Assert.Null(repository.FindCompany("12", "VW"));
+            Assert.Throws<InvalidOperationException>(() => repository.FindCompany("11", "FIAT"));
         }
 
         public class Person
@@ -124,7 +125,7 @@ namespace Infrastructure.Core.Tests
             Assert.Equal("a b c", "a   b  c".RemoveSpaces());
             Assert.True("123".IsInt());
             Assert.False("12a".IsInt());
-            Assert.Equal(new DateTime(2024, 3, 5).ToUniversalTime(), "20240305".ToDateFromStringIso8601Format());
+            Assert.Equal("2024-03-05", "20240305".ToDateFromStringIso8601Format().Value.ToIso8601DateFormat());
             Assert.Null("".ToDateFromStringIso8601Format());
             Assert.Null("2024-03-05".ToDateFromStringIso8601Format());
 

@@ -34,12 +34,14 @@ namespace Infrastructure.Core.Tests
         public interface ICalculator
         {
             int Add(int a, int b);
+            bool TryHalf(int value, out int half);
             void Fail();
         }
 
         private class Calculator : ICalculator
         {
             public int Add(int a, int b) { return a + b; }
+            public bool TryHalf(int value, out int half) { half = value / 2; return value % 2 == 0; }
             public void Fail() { throw new ArgumentException("bad input"); }
         }
 
@@ -51,6 +53,9 @@ namespace Infrastructure.Core.Tests
             var output = Logs.CaptureConsole(() => Assert.Equal(5, calculator.Add(2, 3)));
 
             Assert.Matches(@"\[Info\]\[ExecutionTime\] - \(.+\) Infrastructure\.Core\.Tests\.LoggingTests\+ICalculator\.Add  a=>2 b=>3 -> \d+(\.\d+)?", output);
+            int half;
+            Assert.True(calculator.TryHalf(8, out half));
+            Assert.Equal(4, half);
             Assert.Equal("bad input", Assert.Throws<ArgumentException>(() => calculator.Fail()).Message);
         }
     }

@@ -23,9 +23,11 @@ namespace Infrastructure.Core.Tests
             Assert.Equal("Solo", english.Translate("Screen.Only"));
             Assert.Equal("!Screen.None!", english.Translate("Screen.None"));
             Assert.Equal("Hello Ann", english.Translate("Screen.Hello", "Ann"));
+            Assert.Equal("!Screen.None Ann!", english.Translate("Screen.None {0}", "Ann"));
             Assert.Equal("Titulo", unknownCulture.Translate("Screen.Title"));
             Assert.Equal("{\"Screen.Title\":\"Title\",\"Screen.Hello\":\"Hello {0}\",\"SharedDomain.Ok\":\"OK\"}",
                 new TranslationsToJsonConverter(english, "Screen").Convert());
+            Assert.Equal(new[] { "Screen.Title", "Screen.Hello", "SharedDomain.Ok" }, english.GetTranslationsDictionary("Screen", "Screen.T", "SharedDomain").Keys);
         }
 
         [Fact]

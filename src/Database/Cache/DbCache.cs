@@ -16,6 +16,7 @@ namespace Infrastructure.Core.Database.Cache
 	{
 		private const string DbPort = "6379";
 		private static ConnectionMultiplexer redisConnection;
+		private static readonly object ConnectionLock = new object();
 
 		public static bool IsActive
 		{
@@ -46,9 +47,8 @@ namespace Infrastructure.Core.Database.Cache
 			var database = GetDatabase();
 			var result = database.StringGet(GetKeyFor(className, classMethod, parameters));
 
-			// A missing key yields a null RedisValue, and deserializing it produces the default of
-			// T.
-			return (T) JsonConvert.DeserializeObject(result, typeof (T));
+			// A missing key yields a null RedisValue, which gives the default of T.
+			return result.IsNull ? default(T) : (T) JsonConvert.DeserializeObject(result, typeof (T));
 		}
 
 		/// <summary>
@@ -91,18 +91,23 @@ namespace Infrastructure.Core.Database.Cache
 
 		private static void OpenConnection()
 		{
-			// Reconnects whenever the shared multiplexer is absent or disconnected; there is no
-			// locking around this.
-			if (redisConnection != null && redisConnection.IsConnected)
-				return;
+			// Reconnects whenever the shared multiplexer is absent or disconnected, one thread at a
+			// time, disposing the disconnected one.
+			lock (ConnectionLock)
+			{
+				if (redisConnection != null && redisConnection.IsConnected)
+					return;
+				if (redisConnection != null)
+					redisConnection.Dispose();
 
-			// Falls back to 6379 when no port is configured.
-			var port = Convert.ToInt32(ConfigurationManager.AppSettings["DbCachePort"] ?? DbPort);
-			var configurationOptions = new ConfigurationOptions();
-			configurationOptions.EndPoints.Add(ConfigurationManager.AppSettings["DbCacheHost"], port);
-			configurationOptions.Password = ConfigurationManager.AppSettings["DbCacheAuth"] ?? string.Empty;
+				// Falls back to 6379 when no port is configured.
+				var port = Convert.ToInt32(ConfigurationManager.AppSettings["DbCachePort"] ?? DbPort);
+				var configurationOptions = new ConfigurationOptions();
+				configurationOptions.EndPoints.Add(ConfigurationManager.AppSettings["DbCacheHost"], port);
+				configurationOptions.Password = ConfigurationManager.AppSettings["DbCacheAuth"] ?? string.Empty;
 
-			redisConnection = ConnectionMultiplexer.Connect(configurationOptions, null);
+				redisConnection = ConnectionMultiplexer.Connect(configurationOptions, null);
+			}
 		}
 
 		private static IDatabase GetDatabase()
@@ -128,9 +133,9 @@ namespace Infrastructure.Core.Database.Cache
 		private static string SerializedValue(object parameter)
 		{
 			const string separator = "_";
-			// Primitives use ToString, e.g. 5 becomes "5"; other values use JSON with colons,
-			// spaces and quotes replaced by "_". A null argument throws here.
-			return parameter.GetType().IsPrimitive
+			// Primitives use ToString, e.g. 5 becomes "5"; other values, null among them, use JSON
+			// with colons, spaces and quotes replaced by "_".
+			return parameter != null && parameter.GetType().IsPrimitive
 				? parameter.ToString()
 				: AsJson(parameter).Replace(":", separator).Replace(" ", separator).Replace("\"", separator);
 		}

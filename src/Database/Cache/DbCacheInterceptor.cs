@@ -61,6 +61,14 @@ namespace Infrastructure.Core.Database.Cache
             }
         }
 
+        /// <summary>
+        /// Picked for a plain Task, which has no result to store.
+        /// </summary>
+        private static Task ExecuteTask(Task task, IInvocation invocation, bool isCacheable)
+        {
+            return task;
+        }
+
         private static CachedEntry GetCacheFor(IInvocation invocation)
         {
             var redisValue = DbCache.GetValueFor(invocation.TargetType.Name, invocation.Method.Name, invocation.Arguments);

@@ -8,11 +8,12 @@ namespace Infrastructure.Core.Database.SalesNetwork
 {
     public class SalesNetworkRepositoryXml : SalesNetworkRepository
     {
-        private readonly TextReader streamReader;
+        private readonly string salesNetworksXml;
 
         public SalesNetworkRepositoryXml(TextReader textReader)
         {
-            streamReader = textReader;
+            // The whole text is kept, so each call reads it from its start.
+            salesNetworksXml = textReader.ReadToEnd();
         }
 
         private static XmlSerializer Serializer()
@@ -25,9 +26,7 @@ namespace Infrastructure.Core.Database.SalesNetwork
             // DTDs are ignored and no external resolver is used, so entity references are not
             // fetched while reading.
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-            // The reader is consumed by this call, so a second call on the same instance starts
-            // where the first one ended.
-            var salesNetworks = Serializer().Deserialize(XmlReader.Create(streamReader, settings));
+            var salesNetworks = Serializer().Deserialize(XmlReader.Create(new StringReader(salesNetworksXml), settings));
             return (List<SalesNetworkCompaniesDto>)salesNetworks;
         }
 

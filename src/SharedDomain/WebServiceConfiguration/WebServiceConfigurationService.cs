@@ -13,14 +13,14 @@ namespace Infrastructure.Core.SharedDomain.WebServiceConfiguration
         }
 
         /// <summary>
-        /// Reloads every configuration on each call and takes the first match for the pair.
+        /// Reloads every configuration on each call and takes the first match for the pair, or
+        /// null when none matches.
         /// </summary>
         public virtual string GetUrlPathFor(int serviceId, long thirdpartyId)
         {
             var webServiceConfigurations = repo.Get();
             var firstOrDefault = webServiceConfigurations.FirstOrDefault(c => c.ServiceId == serviceId && c.ThirdpartyId == thirdpartyId);
-            // Throws NullReferenceException when no configuration matches.
-            return firstOrDefault.UrlPath;
+            return firstOrDefault == null ? null : firstOrDefault.UrlPath;
         }
     }
 }
