@@ -11,9 +11,9 @@ namespace Infrastructure.Core.Database
         /// </summary>
         public static SqlConnection GetDbConnection(short licenseId)
         {
-            var someDependencyObject = new cls_WS_Connection();
-            someDependencyObject.EstablishConnection(licenseId, "");
-            return someDependencyObject.Connection;
+            var wsConnection = new cls_WS_Connection();
+            wsConnection.EstablishConnection(licenseId, "");
+            return wsConnection.Connection;
         }
     }
 }

@@ -10,9 +10,9 @@ namespace Infrastructure.Core.Monitoring
     {
         private readonly DatabaseConnector databaseConnector;
 
-        public DbConnectionHealthCheck(DatabaseConnector connectionProvider)
+        public DbConnectionHealthCheck(DatabaseConnector databaseConnector)
         {
-            databaseConnector = connectionProvider;
+            this.databaseConnector = databaseConnector;
         }
 
         public HealthDiagnostic Diagnose()

@@ -15,8 +15,8 @@ namespace Infrastructure.Core.Multilanguage
         {
             // The license id is cast to short, so values outside its range wrap around.
             var databaseConnectorEnterprise = new DatabaseConnectorEnterprise((short) licenseId);
-            var conecctionProvider = new ConnectionProvider(databaseConnectorEnterprise);
-            return GetTranslationService(cultureName, conecctionProvider);
+            var connectionProvider = new ConnectionProvider(databaseConnectorEnterprise);
+            return GetTranslationService(cultureName, connectionProvider);
         }
 
         /// <summary>
@@ -27,8 +27,8 @@ namespace Infrastructure.Core.Multilanguage
         {
             var databaseConnectorCentral = new DatabaseConnectorCentral(connectionString);
             var databaseConnectorEnterprise = new DatabaseConnectorEnterprise((short) licenseId, databaseConnectorCentral);
-            var conecctionProvider = new ConnectionProvider(databaseConnectorEnterprise);
-            return GetTranslationService(cultureName, conecctionProvider);
+            var connectionProvider = new ConnectionProvider(databaseConnectorEnterprise);
+            return GetTranslationService(cultureName, connectionProvider);
         }
 
         /// <summary>

@@ -82,7 +82,6 @@ namespace Infrastructure.Core.Database.Cache
             if (IsAsyncMethod(invocation))
             {
                 Type innerReturnType = invocation.Method.ReturnType.GetGenericArguments()[0];
-                innerReturnType.ToString();
                 var result = JsonConvert.DeserializeObject(redisValue, innerReturnType);
 
                 var wrappedResult = WrapInTask(result, innerReturnType);
@@ -121,7 +120,7 @@ namespace Infrastructure.Core.Database.Cache
         {                        
             // Reached only after HasInvalidateCacheEntryAttribute, so First finds the attribute.
             var attribute = (InvalidateCacheEntryAttribute)invocation.Method.GetCustomAttributes(typeof(InvalidateCacheEntryAttribute), false).First();
-            var typeToInvalidate = attribute.TypeToInvalidateToInvalidate;
+            var typeToInvalidate = attribute.TypeToInvalidate;
             DbCache.DeleteEntriesFor(typeToInvalidate);
         }
 

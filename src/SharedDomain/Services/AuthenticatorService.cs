@@ -75,14 +75,14 @@ namespace Infrastructure.Core.SharedDomain.Services
         /// </summary>
         public virtual SessionTokenDto GetSessionTokenData(long sessionTokenId)
         {
-            var user = authenticatorRepository.GetSessionTokenFor(sessionTokenId);
+            var sessionToken = authenticatorRepository.GetSessionTokenFor(sessionTokenId);
 
-            if (user == null)
+            if (sessionToken == null)
             {
                 throw new UnauthorizedException();
             }
 
-            return user;
+            return sessionToken;
         }
 
         public virtual IEnumerable<EnterpriseForUserDto> GetEnterprisesForUser(int userId)

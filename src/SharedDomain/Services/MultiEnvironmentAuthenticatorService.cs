@@ -94,16 +94,16 @@ namespace Infrastructure.Core.SharedDomain.Services
         /// </summary>
         public virtual KeyValuePair<AuthenticatorService, VelvotraUserDto> GetUserInEnterprise(UserIdentity userIdentity, short velvotraId)
         {
-            foreach (var authenticatorServices in authenticatorServices)
+            foreach (var authenticatorService in authenticatorServices)
             {
                 try
                 {
                     // A null user makes the next line throw, which the catch treats as no match.
-                    var velvotraUser = authenticatorServices.Authenticate(userIdentity);
-                    var enterprises = authenticatorServices.GetEnterprisesForUser(velvotraUser.Id);
+                    var velvotraUser = authenticatorService.Authenticate(userIdentity);
+                    var enterprises = authenticatorService.GetEnterprisesForUser(velvotraUser.Id);
                     if (enterprises.Any(enterprise => enterprise.VelvotraId == velvotraId))
                     {
-                        var userInEnterprise = new KeyValuePair<AuthenticatorService, VelvotraUserDto>(authenticatorServices, velvotraUser);
+                        var userInEnterprise = new KeyValuePair<AuthenticatorService, VelvotraUserDto>(authenticatorService, velvotraUser);
                         return userInEnterprise;
                     }
                 }
@@ -121,14 +121,14 @@ namespace Infrastructure.Core.SharedDomain.Services
         /// </summary>
         public virtual SessionTokenDto RegisterSessionToken(VelvotraUserDto velvotraUser, int enterpriseId, string host, short velvotraId)
         {
-            foreach (var authenticatorServices in authenticatorServices)
+            foreach (var authenticatorService in authenticatorServices)
             {
                 try
                 {
                     // Authenticates by domain user name alone, so this check does not depend on
                     // which environment issued velvotraUser.
-                    var user = authenticatorServices.Authenticate(new UserIdentity { Name = velvotraUser.DomainUserName });
-                    var enterprises = authenticatorServices.GetEnterprisesForUser(user.Id);
+                    var user = authenticatorService.Authenticate(new UserIdentity { Name = velvotraUser.DomainUserName });
+                    var enterprises = authenticatorService.GetEnterprisesForUser(user.Id);
                     if (enterprises.Any(enterprise => enterprise.VelvotraId == velvotraId))
                     {
                         var sessionToken = centralAuthenticatorService.RegisterSessionToken(velvotraUser, enterpriseId, host);

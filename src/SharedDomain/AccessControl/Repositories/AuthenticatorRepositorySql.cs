@@ -163,19 +163,19 @@ namespace Infrastructure.Core.SharedDomain.AccessControl.Repositories
             if (!rawEnterprises.Any())
                 return null;
 
-            var enterpriseForUser = new EnterprisesForUser();
+            var enterprisesForUser = new EnterprisesForUser();
 
             foreach (var rawEnterprise in rawEnterprises)
             {
                 // Column names come from the aliases in GetEnterprisesForUser and are bound at run
                 // time, so renaming an alias fails only when this line runs.
                 var enterprise = new Enterprise(rawEnterprise.Id, rawEnterprise.VelvotraId, rawEnterprise.Name, rawEnterprise.PathLogo, rawEnterprise.RealData);
-                var user = new EnterpriseForUser(enterprise, rawEnterprise.IsDefault);
+                var enterpriseForUser = new EnterpriseForUser(enterprise, rawEnterprise.IsDefault);
 
-                enterpriseForUser.Add(user);
+                enterprisesForUser.Add(enterpriseForUser);
             }
 
-            return enterpriseForUser;
+            return enterprisesForUser;
         }
 
         private static IReadOnlyCollection<Enterprise> CreateEnterprises(IEnumerable<dynamic> rawEnterprises)
