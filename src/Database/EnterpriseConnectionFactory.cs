@@ -129,7 +129,7 @@ namespace Infrastructure.Core.Database
                 var serverName = Convert.ToString(row["ServerName"]);
                 var databaseName = Convert.ToString(row["DataBaseName"]);
 
-                result[licenseId] = string.Format(myEnterpriseConnStringPattern, serverName, databaseName); ;
+                result[licenseId] = string.Format(myEnterpriseConnStringPattern, serverName, databaseName);
             }
         }
 

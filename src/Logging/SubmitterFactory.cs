@@ -24,8 +24,7 @@ namespace Infrastructure.Core.Logging
                     exceptionLessSubmitter.ReadFromConfig();
                     return exceptionLessSubmitter;
                 case "console":
-                    var consoleSubmitter = new ConsoleEventSubmitter();
-                    return consoleSubmitter;
+                    return new ConsoleEventSubmitter();
                 // Unknown names give null rather than throwing, so callers must check the result.
                 default:
                     return null;
