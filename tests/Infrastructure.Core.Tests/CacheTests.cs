@@ -54,7 +54,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public async Task J9_CacheableResultsAreServedFromRedisUntilExpiredOrInvalidated()
+        public async Task CacheableResultsAreServedFromRedisUntilExpiredOrInvalidated()
         {
             Assert.True(DbCache.IsActive);
             var repository = DbCache.CreateCacheFor<PartsRepository>(0);

@@ -46,7 +46,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J3_StoredProceduresChangeRowsAndFillMappedTables_WithAndWithoutAmbientConnection()
+        public void StoredProceduresChangeRowsAndFillMappedTables_WithAndWithoutAmbientConnection()
         {
             var provider = new ConnectionProvider(new DatabaseConnectorFromConnectionString(DatabaseWithProcedures()));
             provider.ExecuteStoredProcedure("dbo.AddItem", new { Id = 1, Name = "one" });
@@ -72,7 +72,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J4_BulkCopyPutsRowsAndDataTablesInTheTable()
+        public void BulkCopyPutsRowsAndDataTablesInTheTable()
         {
             var provider = StandIn.NewProvider();
             provider.Execute("create table dbo.Items (Id int not null, Name nvarchar(50) null)");
@@ -90,7 +90,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J5_QueryCommandNamesTablesReadsOutputsAndReturnValues()
+        public void QueryCommandNamesTablesReadsOutputsAndReturnValues()
         {
             var connectionString = DatabaseWithProcedures();
             StandIn.Run(connectionString, "insert into Items (Id, Name) values (1, 'one')");
@@ -123,7 +123,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J5_AFailingProcedureGivesDatabaseExceptionWithTheCommand()
+        public void AFailingProcedureGivesDatabaseExceptionWithTheCommand()
         {
             using (var connection = new SqlDatabaseConnection(DatabaseWithProcedures()))
             using (var command = new QueryCommand("dbo.Broken"))
@@ -135,7 +135,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J5_NonQueryCommandChangesRowsAndLeavesAnOpenConnectionOpen()
+        public void NonQueryCommandChangesRowsAndLeavesAnOpenConnectionOpen()
         {
             var connectionString = DatabaseWithProcedures();
             using (var connection = new SqlDatabaseConnection(connectionString))
@@ -152,7 +152,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J6_ConnectorsOpenCompanyDatabasesFromTheCentralRegistry()
+        public void ConnectorsOpenCompanyDatabasesFromTheCentralRegistry()
         {
             StandIn.NewCompany(601);
             var publicAddress = StandIn.Server.Replace("127.0.0.1", "localhost");
@@ -172,7 +172,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J6_CentralConnectorTakesTheConfigurationOrAnOverriddenServer()
+        public void CentralConnectorTakesTheConfigurationOrAnOverriddenServer()
         {
             using (var connection = new DatabaseConnectorCentral().EstablishConnection())
                 Assert.Equal("NUEVA_CENTRAL", connection.Database);
@@ -187,7 +187,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J7_EnterpriseConnectionFactoryOpensCompanyDatabasesByPattern()
+        public void EnterpriseConnectionFactoryOpensCompanyDatabasesByPattern()
         {
             var central = StandIn.NewDatabase();
             StandIn.NewCompany(701, central);
@@ -203,7 +203,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J8_VersionRepositoriesReadTheActiveAndLatestVersions()
+        public void VersionRepositoriesReadTheActiveAndLatestVersions()
         {
             var provider = StandIn.NewProvider();
             provider.Execute(@"insert into gen.VersionControl (Version, Active, FirstContactVersion, RegistrationDate) values (@Version, @Active, @First, @Date)",

@@ -25,7 +25,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public async Task J1_QueriesReadWhatExecuteWrote_WithAndWithoutAmbientConnection()
+        public async Task QueriesReadWhatExecuteWrote_WithAndWithoutAmbientConnection()
         {
             var provider = ProviderWithRows();
             foreach (var ambient in new[] { false, true })
@@ -50,7 +50,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J1_AStatementTheDatabaseRefusesThrowsSqlException()
+        public void AStatementTheDatabaseRefusesThrowsSqlException()
         {
             var provider = StandIn.NewProvider();
             var ex = Assert.Throws<SqlException>(() => provider.Query<int>("select Id from dbo.Missing"));
@@ -58,7 +58,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J2_TransactionScopeCommitsAWorkAndRollsBackOneThatThrows()
+        public void TransactionScopeCommitsAWorkAndRollsBackOneThatThrows()
         {
             var provider = ProviderWithRows();
             var scope = new TransactionScopeSql(provider);

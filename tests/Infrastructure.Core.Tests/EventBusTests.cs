@@ -25,7 +25,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J24_PublishedEventsReachEverySubscriptionUntilDisposedOrPurged()
+        public void PublishedEventsReachEverySubscriptionUntilDisposedOrPurged()
         {
             var run = Guid.NewGuid().ToString("N");
             var first = new ConcurrentBag<int>();
@@ -58,7 +58,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J24_ABusToAnUnreachableServerGivesNoSubscription()
+        public void ABusToAnUnreachableServerGivesNoSubscription()
         {
             using (var bus = new DistributedEventBus("host=127.0.0.1;port=1;username=guest;password=guest"))
             {

@@ -23,7 +23,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J23_HealthCheckerExecutesAndDiagnosesItsChecks()
+        public void HealthCheckerExecutesAndDiagnosesItsChecks()
         {
             HealthChecker.Initialize();
             Assert.Equal(HealthStatus.TestsNotSet, HealthChecker.Execute());
@@ -44,7 +44,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J23_DbConnectionCheckOpensTheConnectorsDatabase()
+        public void DbConnectionCheckOpensTheConnectorsDatabase()
         {
             new DbConnectionHealthCheck(new DatabaseConnectorFromConnectionString(StandIn.NewDatabase())).Execute();
 
@@ -54,7 +54,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J23_EndPointCheckAcceptsAnsweringServers()
+        public void EndPointCheckAcceptsAnsweringServers()
         {
             var port = FreePort();
             var listener = new HttpListener();
@@ -85,7 +85,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J23_FolderCheck()
+        public void FolderCheck()
         {
             new FolderAccessHealthCheck(ExistingFolder).Execute();
             var failure = Failure(new FolderAccessHealthCheck(MissingFolder));
@@ -103,7 +103,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J23_FileCheckResolvesThePathInTheSite()
+        public void FileCheckResolvesThePathInTheSite()
         {
             var site = Path.Combine(Path.GetTempPath(), "site" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(site, "bin"));
@@ -118,7 +118,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J23_SalesNetworkCheckReachesEveryCompanyDatabase()
+        public void SalesNetworkCheckReachesEveryCompanyDatabase()
         {
             StandIn.NewCompany(2301);
             StandIn.NewCompany(2302);

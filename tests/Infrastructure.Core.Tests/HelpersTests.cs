@@ -38,7 +38,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J25_SalesNetworksAreReadFromXml()
+        public void SalesNetworksAreReadFromXml()
         {
             var repository = Repository();
             Assert.Equal(new[] { "NORTH", "SOUTH" }, repository.FindAll().Select(n => n.Code));
@@ -59,7 +59,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J26_JsonFileRepositoryReadsAFileOrGivesNothing()
+        public void JsonFileRepositoryReadsAFileOrGivesNothing()
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "[{\"Name\":\"Ann\",\"Age\":30},{\"Name\":\"Bob\",\"Age\":40}]");
@@ -69,7 +69,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J27_CollectionsConvertToDataTablesAndBack()
+        public void CollectionsConvertToDataTablesAndBack()
         {
             var people = new List<Person> { new Person { Name = "Ann", Age = 30 }, new Person { Name = "Bob", Age = 40 } };
 
@@ -84,7 +84,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J28_ValidatorsAcceptAndRefuse()
+        public void ValidatorsAcceptAndRefuse()
         {
             Assert.True(EmailValidator.IsValid("ann@example.com"));
             Assert.False(EmailValidator.IsValid("ann.example.com"));
@@ -95,7 +95,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J29_PropertiesAreClonedFoundAndSetByName()
+        public void PropertiesAreClonedFoundAndSetByName()
         {
             var source = new Person { Name = "Ann", Age = 30, Partner = new Person { Name = "Bob" } };
             var target = new Person();
@@ -111,14 +111,14 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J30_AccentBlindLikePattern()
+        public void AccentBlindLikePattern()
         {
             Assert.Equal("C[aáàäâAÁÀÄÂ]m[iíìïîIÍÌÏÎ][oóòöôOÓÒÖÔ]n%R[oóòöôOÓÒÖÔ]j[oóòöôOÓÒÖÔ]", RepositorySqlHelper.ReplaceVocalsWithVocalsPattern("Camión Rojo"));
             Assert.Equal(string.Empty, RepositorySqlHelper.ReplaceVocalsWithVocalsPattern(null));
         }
 
         [Fact]
-        public void J31_TextAndDates()
+        public void TextAndDates()
         {
             Assert.True("Camión ROJO".ContainsIgnoringDiacriticsAndCaseSensitive("camion"));
             Assert.Equal(new[] { "a", "b" }, " a  b ".SplitWithoutSpaces());
@@ -141,7 +141,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J32_ArraysAndStreams()
+        public void ArraysAndStreams()
         {
             var blank = "xxxx".ToCharArray();
             blank.FillWithBlank();
@@ -169,7 +169,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J33_StringValuesOfEnums()
+        public void StringValuesOfEnums()
         {
             Assert.Equal("G", Colour.Green.GetStringValue());
             Assert.Null(Colour.Blue.GetStringValue());
@@ -178,7 +178,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J34_SmallValues()
+        public void SmallValues()
         {
             Assert.Equal("Saved.", new Message(1, SeverityLevel.Information, "Saved..").Text);
             Assert.Throws<ArgumentNullException>(() => new Message(1, SeverityLevel.Information, null));

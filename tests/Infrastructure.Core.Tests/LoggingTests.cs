@@ -10,7 +10,7 @@ namespace Infrastructure.Core.Tests
     public class LoggingTests
     {
         [Fact]
-        public void J21_ARefusedStatementReachesTheConsoleAndTheExceptionlessStandIn()
+        public void ARefusedStatementReachesTheConsoleAndTheExceptionlessStandIn()
         {
             var provider = StandIn.NewProvider();
 
@@ -22,7 +22,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J21_APreparedExceptionIsSentWithItsObjects()
+        public void APreparedExceptionIsSentWithItsObjects()
         {
             var output = Logs.CaptureConsole(() =>
                 Tracker.PrepareException(new InvalidOperationException("prepared failure")).AddObject("Order", 42).Submit());
@@ -46,7 +46,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J22_LoggingProxyTimesCallsAndPassesOnTheirExceptions()
+        public void LoggingProxyTimesCallsAndPassesOnTheirExceptions()
         {
             var calculator = LoggingProxy<ICalculator>.Create(new Calculator());
 

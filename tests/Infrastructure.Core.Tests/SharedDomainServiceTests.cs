@@ -11,7 +11,7 @@ namespace Infrastructure.Core.Tests
     public class SharedDomainServiceTests
     {
         [Fact]
-        public void J14_ParametersAreReadInTheirOwnTypeOrRefused()
+        public void ParametersAreReadInTheirOwnTypeOrRefused()
         {
             var company = StandIn.NewCompany(1401);
             StandIn.Run(company, "insert into dbo.Gen_Parameter_Value (ParamId, Value) values (248, '/docs'), (82, 1), (260, 'yes'), (500, 42)");
@@ -30,7 +30,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J15_WebServiceUrlOfAConfiguredPair()
+        public void WebServiceUrlOfAConfiguredPair()
         {
             foreach (var useCentralString in new[] { false, true })
             {
@@ -49,7 +49,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J16_UserRightsGrantedDirectlyOrThroughAProfile()
+        public void UserRightsGrantedDirectlyOrThroughAProfile()
         {
             StandIn.Run(StandIn.NewCompany(1601), @"
                 insert into dbo.Gen_Users_Permissions (UsuarioID, OperacionID, Permiso) values (5, 2157, 1), (5, 2066, 0), (5, 2139, 0)
@@ -65,7 +65,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J17_ReleaseDocumentationIsHiddenUntilTheNextRelease()
+        public void ReleaseDocumentationIsHiddenUntilTheNextRelease()
         {
             var company = StandIn.NewCompany(1701);
             StandIn.Run(company, "insert into gen.VersionControl (Version, Active) values ('1.0', 1)");

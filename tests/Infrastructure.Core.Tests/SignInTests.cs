@@ -39,7 +39,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J10_AuthenticateGivesTheUserOrTheReasonItIsRefused()
+        public void AuthenticateGivesTheUserOrTheReasonItIsRefused()
         {
             var service = SharedDomainServiceFactory.Authenticator();
             var user = service.Authenticate(NewUser(StandIn.Central, 1001));
@@ -53,7 +53,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J10_PrepareSessionTokenRegistersASessionForTheDefaultCompany()
+        public void PrepareSessionTokenRegistersASessionForTheDefaultCompany()
         {
             var service = SharedDomainServiceFactory.Authenticator();
             StandIn.NewCompany(1011);
@@ -78,7 +78,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J10_AUserWithoutCompaniesOrDefaultCannotGetASession()
+        public void AUserWithoutCompaniesOrDefaultCannotGetASession()
         {
             var service = SharedDomainServiceFactory.Authenticator();
             var withoutCompanies = NewUser(StandIn.Central, 1021);
@@ -92,7 +92,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J11_MultiEnvironmentSignInMergesAndPicksEnvironments()
+        public void MultiEnvironmentSignInMergesAndPicksEnvironments()
         {
             string first = StandIn.NewDatabase(), second = StandIn.NewDatabase();
             var identity = NewUser(first, 1101);
@@ -117,7 +117,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J12_ExternalSessionFindsAStoredTokenOnly()
+        public void ExternalSessionFindsAStoredTokenOnly()
         {
             var provider = new ConnectionProvider(new DatabaseConnectorCentral());
             provider.Execute("insert into NUEVA_CENTRAL.dbo.ExternalWebSessions (SessionToken, VelvotraId) values (@Token, 1201)", new { Token = 9001201L });
@@ -131,7 +131,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J13_ConfigurationGivesTheCurrencyOfTheFiscalYearOfTodayOrAnEarlierOne()
+        public void ConfigurationGivesTheCurrencyOfTheFiscalYearOfTodayOrAnEarlierOne()
         {
             var provider = StandIn.NewProvider();
             var today = DateTime.Today;

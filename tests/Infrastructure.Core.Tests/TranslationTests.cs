@@ -9,7 +9,7 @@ namespace Infrastructure.Core.Tests
     public class TranslationTests
     {
         [Fact]
-        public void J18_DatabaseTranslationsFallBackToSpanishAndMarkMissingKeys()
+        public void DatabaseTranslationsFallBackToSpanishAndMarkMissingKeys()
         {
             StandIn.Run(StandIn.NewCompany(1801), @"
                 insert into gen.Localization (locKey, value, languageId) values
@@ -31,7 +31,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J18_CulturesResolveToLanguageIds()
+        public void CulturesResolveToLanguageIds()
         {
             Assert.Equal(4, CultureIdResolver.Resolve(new CultureInfo("fr-CA")));
             Assert.Equal(1, CultureIdResolver.Resolve(new CultureInfo("ja-JP")));
@@ -40,7 +40,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J19_JsonFileTranslationsFallBackToEnglish()
+        public void JsonFileTranslationsFallBackToEnglish()
         {
             var path = Path.Combine(Path.GetTempPath(), "texts" + Guid.NewGuid().ToString("N"));
             File.WriteAllText(path + "_en.json", "{\"Save\":\"Save\",\"Close\":\"Close\"}");
@@ -56,7 +56,7 @@ namespace Infrastructure.Core.Tests
         }
 
         [Fact]
-        public void J20_TranslateExtensionTranslatesThroughItsServiceOrGivesTheKey()
+        public void TranslateExtensionTranslatesThroughItsServiceOrGivesTheKey()
         {
             var path = Path.Combine(Path.GetTempPath(), "xaml" + Guid.NewGuid().ToString("N"));
             File.WriteAllText(path + "_en.json", "{\"Window.Title\":\"Main window\"}");
